@@ -229,9 +229,9 @@ internal static class ReactorCheckout
         var crystalPurchased = stats.GetItemPurchased(GearContent.Crystal);
         stats.SetItemPurchase(GearContent.Crystal, crystalPurchased + added * GearContent.EnergyMultiplier);
 
-        // One reactor adds 1 * 17 * 3 = 51; a charge of 60 is capped at 100 rather than reaching
-        // 111.
-        var percentEnergy = added * EnergyPerCrystal * 3;
+        // One reactor adds 1 * 17 * 4 = 68; a charge of 60 is capped at 100 rather than reaching
+        // 128.
+        var percentEnergy = added * EnergyPerCrystal * GearContent.EnergyMultiplier;
         stats.runStats[ChargeKey] = Math.Min(MaxEnergy, stats.runStats[ChargeKey] + percentEnergy);
 
         // Resetting to 0 keeps the next Prefix baseline at 0, so the same reactors are never paid
