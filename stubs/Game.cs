@@ -18,7 +18,7 @@ public sealed class Value : ScriptableObject
 
 public sealed class Item : ScriptableObject
 {
-    public enum Status { Enabled, Disabled }
+    public enum Status { Enabled }
 
     public string itemName, itemNameLocalized, description;
     public Value value;
