@@ -321,8 +321,9 @@ public static class Physics
             N.Vector3 start = box.transform.InverseTransformPoint(origin) - box.center;
             N.Vector3 step = box.transform.InverseTransformPoint(origin + direction) - box.center - (Vector3)start;
             N.Vector3 half = box.size * 0.5f;
-            var low = N.Vector3.Min((-half - start) / step, (half - start) / step);
-            var high = N.Vector3.Max((-half - start) / step, (half - start) / step);
+            var (near, far) = ((-half - start) / step, (half - start) / step);
+            var low = N.Vector3.Min(near, far);
+            var high = N.Vector3.Max(near, far);
             var enter = MathF.Max(low.X, MathF.Max(low.Y, low.Z));
             var exit = MathF.Min(high.X, MathF.Min(high.Y, high.Z));
             // A box that holds the origin or lies behind it has enter below 0.
@@ -346,7 +347,7 @@ public static class PlayerLoop
         {
             var live = Transform.Live<Component>().ToArray();
             var scripts = live.OfType<MonoBehaviour>().ToArray();
-            foreach (var script in scripts.Where(script => !script.started))
+            foreach (var script in scripts.Where(script => script.enabled && !script.started))
             {
                 script.started = true;
                 GameObject.Call(script, "Start");
