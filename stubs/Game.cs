@@ -131,8 +131,6 @@ public sealed class StatsManager : MonoBehaviour
     public int GetItemPurchased(Item item) => itemsPurchased.GetValueOrDefault(item.name);
 
     public void SetItemPurchase(Item item, int value) => itemsPurchased[item.name] = value;
-
-    public void ItemPurchase(string itemName) => itemsPurchased[itemName] = itemsPurchased.GetValueOrDefault(itemName) + 1;
 }
 
 public sealed class ExtractionPoint : MonoBehaviour
@@ -155,7 +153,8 @@ public sealed class ExtractionPoint : MonoBehaviour
 
     private static void Buy(ItemAttributes attributes)
     {
-        StatsManager.instance.ItemPurchase(attributes.item.name);
+        var stats = StatsManager.instance;
+        stats.SetItemPurchase(attributes.item, stats.GetItemPurchased(attributes.item) + 1);
         Destroy(attributes.gameObject);
     }
 }

@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace Photon.Pun;
 
-public enum RpcTarget { All, Others, MasterClient }
+public enum RpcTarget { All, Others }
 
 [AttributeUsage(AttributeTargets.Method)]
 public sealed class PunRPC : Attribute { }
@@ -37,7 +37,7 @@ public sealed class PhotonView : MonoBehaviour
     public void RPC(string methodName, RpcTarget target, params object[] parameters)
     {
         Sent.Add((this, methodName, target, parameters));
-        if (target == RpcTarget.Others || target == RpcTarget.MasterClient && !PhotonNetwork.IsMasterClient) return;
+        if (target == RpcTarget.Others) return;
         foreach (var script in gameObject.components.OfType<MonoBehaviour>().ToArray())
         {
             var method = script.GetType().GetMethod(methodName, Members);

@@ -136,10 +136,7 @@ public sealed class GameObject : Object
     public static GameObject CreatePrimitive(PrimitiveType type)
     {
         var cube = new GameObject(type.ToString());
-        var mesh = new Mesh { name = "Cube" };
-        mesh.SetVertices(Enumerable.Range(0, 8).Select(i => new Vector3((i & 1) - 0.5f, (i >> 1 & 1) - 0.5f, (i >> 2 & 1) - 0.5f)).ToList());
-        mesh.SetTriangles([0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5], 0);
-        cube.AddComponent<MeshFilter>().sharedMesh = mesh;
+        cube.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "Cube" };
         cube.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
         cube.AddComponent<BoxCollider>();
         return cube;
@@ -364,16 +361,13 @@ public static class PlayerLoop
     }
 }
 
+// Nothing renders here, so no mesh data is kept.
 public sealed class Mesh : Object
 {
-    public Vector3[] vertices = [];
-    public int[] triangles = [];
+    public void SetVertices(List<Vector3> inVertices) { }
 
-    public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
+    public void SetTriangles(List<int> inTriangles, int submesh) { }
 
-    public void SetTriangles(List<int> inTriangles, int submesh) => triangles = inTriangles.ToArray();
-
-    // Nothing renders or reads mesh bounds here.
     public void RecalculateNormals() { }
 
     public void RecalculateBounds() { }
@@ -391,19 +385,19 @@ public sealed class Shader : Object
     };
 }
 
+// Nothing renders here, so only the shader's property names are kept.
 public sealed class Material(Shader shader) : Object
 {
-    internal readonly Dictionary<string, object> values = new();
     public Shader shader = shader;
     public Color color;
 
     public bool HasProperty(string property) => shader.properties.Contains(property);
 
-    public void SetFloat(string property, float value) => values[property] = value;
+    public void SetFloat(string property, float value) { }
 
-    public void SetColor(string property, Color value) => values[property] = value;
+    public void SetColor(string property, Color value) { }
 
-    public void EnableKeyword(string keyword) => values[keyword] = true;
+    public void EnableKeyword(string keyword) { }
 }
 
 public static class Resources
