@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using HarmonyLib;
 using Photon.Pun;
 using REPOLib.Modules;
@@ -208,7 +210,7 @@ internal static class ReactorCheckout
     private const int EnergyPerCrystal = 17;
     private const int MaxEnergy = 100;
 
-    private static System.Collections.Generic.IEnumerable<System.Reflection.MethodBase> TargetMethods()
+    private static IEnumerable<MethodBase> TargetMethods()
     {
         yield return AccessTools.Method(typeof(ExtractionPoint), "DestroyTheFirstPhysObjectsInShopList");
         yield return AccessTools.Method(typeof(ExtractionPoint), "DestroyAllPhysObjectsInShoppingList");
@@ -416,8 +418,8 @@ internal sealed class GearModels
     {
         // Each profile entry is one ring of sides vertices, and each pair of neighbouring rings is
         // joined by quads.
-        var vertices = new System.Collections.Generic.List<Vector3>(sides * profile.Length);
-        var triangles = new System.Collections.Generic.List<int>();
+        var vertices = new List<Vector3>(sides * profile.Length);
+        var triangles = new List<int>();
         foreach (var ring in profile)
         {
             for (var i = 0; i < sides; i++)
